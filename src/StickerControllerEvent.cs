@@ -1,0 +1,6 @@
+using UnityEngine.Events;
+
+/// <summary>
+/// A concrete subclass, because Unity does not serialize a generic UnityEvent&lt;T&gt; directly.
+/// </summary>
+public class StickerControllerEvent : UnityEvent<StickerController> { }

@@ -1,0 +1,7 @@
+/// <summary>
+/// Photo is 0, so an unset TakeMode field starts in Photo.
+/// </summary>
+public enum TakeMode {
+  Photo,
+  Video
+}
