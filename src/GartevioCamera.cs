@@ -3,6 +3,7 @@ using UnityEngine.UI;
 using ImageAndVideoPicker;
 using OpenCVForUnity;
 using OpenCVForUnitySample;
+using Rect = UnityEngine.Rect;
 
 public delegate void GartevioCameraEventHandler(object sender);
 

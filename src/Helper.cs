@@ -4,6 +4,7 @@ using System.IO;
 using OpenCVForUnity;
 using UnityEngine;
 using ImageAndVideoPicker;
+using Rect = OpenCVForUnity.Rect;
 
 public class Helper {
     // save to Documents folder
@@ -166,6 +167,16 @@ public class Helper {
 	public static byte[] getBytesFromDisk(string fileName)
     {
        return ReadAllBytes (getPngsRootPath() +fileName);
+    }
+
+    /// <summary>
+    /// True when both arrays hold the same bytes.
+    /// </summary>
+    public static bool UnsafeCompare(byte[] a1, byte[] a2)
+    {
+        if (a1 == null || a2 == null)
+            return a1 == a2;
+        return a1.AsSpan().SequenceEqual(a2);
     }
 
 	public static void SaveTexture(byte[] byteData, int withIndex, RectOffset cutRectOffset, int originalTextureWidth, int originalTextureHeigh, TextureFormat format)

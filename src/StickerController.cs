@@ -4,6 +4,7 @@ using UnityEngine;
 using UnityEngine.UI;
 using UnityEngine.EventSystems;
 using OpenCVForUnity;
+using Rect = UnityEngine.Rect;
 
 public class StickerController : MonoBehaviour, IPointerDownHandler,IDragHandler {
 

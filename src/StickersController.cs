@@ -3,6 +3,7 @@ using System.Collections;
 using UnityEngine;
 using UnityEngine.UI;
 using OpenCVForUnity;
+using Rect = UnityEngine.Rect;
 
 public class StickersController : MonoBehaviour, ICustomNavigation
 {

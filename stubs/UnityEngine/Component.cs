@@ -1,0 +1,23 @@
+// Engine stand-in: a part of a GameObject.
+namespace UnityEngine {
+public class Component : Object {
+  internal GameObject owner;
+
+  public GameObject gameObject {
+    get { return owner; }
+  }
+
+  public Transform transform {
+    get { return owner.transform; }
+  }
+
+  public override string name {
+    get { return owner.name; }
+    set { owner.name = value; }
+  }
+
+  public T GetComponent<T>() {
+    return owner.GetComponent<T>();
+  }
+}
+}

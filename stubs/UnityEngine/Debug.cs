@@ -1,0 +1,10 @@
+using System;
+
+// Engine stand-in: the log goes to standard output.
+namespace UnityEngine {
+public static class Debug {
+  public static void Log(object message) {
+    Console.WriteLine(message);
+  }
+}
+}

@@ -1,0 +1,5 @@
+// Engine stand-in: the base of the handlers that ExecuteEvents reaches.
+namespace UnityEngine.EventSystems {
+public interface IEventSystemHandler {
+}
+}

@@ -1,0 +1,22 @@
+using System.Collections.Generic;
+
+// Engine stand-in: an event that a scene or a script wires to listeners.
+namespace UnityEngine.Events {
+public class UnityEvent {
+  private readonly List<UnityAction> _listeners = new List<UnityAction>();
+
+  public void AddListener(UnityAction call) {
+    _listeners.Add(call);
+  }
+
+  public void RemoveListener(UnityAction call) {
+    _listeners.Remove(call);
+  }
+
+  public void Invoke() {
+    foreach (UnityAction listener in _listeners.ToArray()) {
+      listener();
+    }
+  }
+}
+}

@@ -1,0 +1,22 @@
+using System.Collections.Generic;
+
+// Engine stand-in: an event with one argument.
+namespace UnityEngine.Events {
+public class UnityEvent<T0> {
+  private readonly List<UnityAction<T0>> _listeners = new List<UnityAction<T0>>();
+
+  public void AddListener(UnityAction<T0> call) {
+    _listeners.Add(call);
+  }
+
+  public void RemoveListener(UnityAction<T0> call) {
+    _listeners.Remove(call);
+  }
+
+  public void Invoke(T0 arg0) {
+    foreach (UnityAction<T0> listener in _listeners.ToArray()) {
+      listener(arg0);
+    }
+  }
+}
+}

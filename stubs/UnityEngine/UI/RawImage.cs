@@ -1,0 +1,6 @@
+// Engine stand-in: a UI picture that shows a texture; the host's "show" saves it.
+namespace UnityEngine.UI {
+public class RawImage : MonoBehaviour {
+  public Texture texture;
+}
+}
