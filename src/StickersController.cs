@@ -399,7 +399,11 @@ public class StickersController : MonoBehaviour, ICustomNavigation
 
 	public void DrawStickers(CPhoto cPhoto) {
 		_currentStep++;
-		StartCoroutine (cPhoto.DrawActors(this, (currentFrame, totalFrame) => {
+		// Blurs go first, within the same step, so the stickers are drawn sharp on top of them.
+		StartCoroutine (cPhoto.DrawBlurs(this, (currentFrame, totalFrame) => {
+			SetProcessingScreen (_currentStep, 100 * (currentFrame / (float)totalFrame));
+		}, 
+		blurred => StartCoroutine (cPhoto.DrawActors(this, (currentFrame, totalFrame) => {
 			SetProcessingScreen (_currentStep, 100 * (currentFrame / (float)totalFrame));
 		}, 
 		finish => {
@@ -408,7 +412,7 @@ public class StickersController : MonoBehaviour, ICustomNavigation
 			// The rendered list is handed to Preview through ScenesPassingValues before the push.
 			ScenesPassingValues.ResutlMatList = cPhoto.ResultList;
 			NavigationManager.PushScene("Preview", TransitionType.Left);
-		}));
+		}))));
 	}
 
 	public IEnumerator DoneButtonProssesVideo() {
