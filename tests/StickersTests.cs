@@ -65,7 +65,9 @@ public class StickersTests {
     App.Do("click Dick");
     App.Do("click Button 3");
     App.Do("click Button 2");
-    Assert.False(App.Find<PhotoImageController>("PhotoImage").CanDrag);
+    left = ScenesPassingValues.TextureCutRectOffset.left;
+    App.Do("drag PhotoImage 400 800");
+    Assert.Equal(left, ScenesPassingValues.TextureCutRectOffset.left);
     App.Do("drag Sticker 300 900");
     GameObject dragged = App.Find("Sticker", 2);
     Assert.Equal(new Vector2(300, 900), (Vector2)dragged.transform.position);
