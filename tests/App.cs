@@ -23,7 +23,7 @@ static class App {
     for (int i = 0; i <= 91; i++) {
       byte green = (byte)(2 * i);
       Picture("resources/Stickers/Box/" + (i < 91 ? i.ToString() : "design") + ".png", 64, 64,
-        (x, y) => Math.Min(Math.Min(x, y), Math.Min(63 - x, 63 - y)) < 8 ? new Color32(255, green, 0, 255) : new Color32(0, 0, 0, 0));
+        (x, y) => Math.Min(Math.Min(x, y), Math.Min(63 - x, 63 - y)) < 8 ? new byte[] { 255, green, 0, 255 } : new byte[] { 0, 0, 0, 0 });
     }
   }
 
@@ -76,17 +76,12 @@ static class App {
   }
 
   /// <summary>Writes a PNG of w x h pixels into the test folder; pixel(x, y) counts y from the top.</summary>
-  public static string Picture(string name, int w, int h, Func<int, int, Color32> pixel) {
+  public static string Picture(string name, int w, int h, Func<int, int, byte[]> pixel) {
     Texture2D texture = new Texture2D(w, h);
     byte[] data = new byte[w * h * 4];
     for (int y = 0; y < h; y++) {
       for (int x = 0; x < w; x++) {
-        Color32 c = pixel(x, y);
-        int at = ((h - 1 - y) * w + x) * 4;
-        data[at] = c.r;
-        data[at + 1] = c.g;
-        data[at + 2] = c.b;
-        data[at + 3] = c.a;
+        Buffer.BlockCopy(pixel(x, y), 0, data, ((h - 1 - y) * w + x) * 4, 4);
       }
     }
     texture.LoadRawTextureData(data);
@@ -98,7 +93,7 @@ static class App {
 
   /// <summary>A 120x160 camera picture: left half red, right half blue, a green top row band.</summary>
   public static string Photo() {
-    return Picture("photo.png", 120, 160, (x, y) => y < 20 ? new Color32(0, 255, 0, 255) : x < 60 ? new Color32(255, 0, 0, 255) : new Color32(0, 0, 255, 255));
+    return Picture("photo.png", 120, 160, (x, y) => y < 20 ? new byte[] { 0, 255, 0, 255 } : x < 60 ? new byte[] { 255, 0, 0, 255 } : new byte[] { 0, 0, 255, 255 });
   }
 
   /// <summary>Launch, Take with the camera filming the picture, running.</summary>
@@ -139,11 +134,11 @@ static class App {
   }
 
   /// <summary>The RGBA pixel at (x, y), y from the top, of a texture kept bottom row first.</summary>
-  public static Color32 Pixel(Texture texture, int x, int y) {
+  public static byte[] Pixel(Texture texture, int x, int y) {
     Texture2D t = (Texture2D)texture;
-    byte[] data = t.GetRawTextureData();
-    int at = ((t.height - 1 - y) * t.width + x) * 4;
-    return new Color32(data[at], data[at + 1], data[at + 2], data[at + 3]);
+    byte[] pixel = new byte[4];
+    Buffer.BlockCopy(t.GetRawTextureData(), ((t.height - 1 - y) * t.width + x) * 4, pixel, 0, 4);
+    return pixel;
   }
 
   static void Static(Type type, string field, object value) {

@@ -18,7 +18,7 @@ public class PreviewTests {
 
   /// <summary>The green of Box's ring in the preview: twice the sticker frame shown.</summary>
   static int RingGreen() {
-    return App.Pixel(App.Find<RawImage>("DisplayImage").texture, 10, 80).g;
+    return App.Pixel(App.Find<RawImage>("DisplayImage").texture, 10, 80)[1];
   }
 
   [Fact]

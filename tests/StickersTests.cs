@@ -53,7 +53,7 @@ public class StickersTests {
   [Fact]
   public void StickersDragPinchAndTrashAndThePhotoDragsOnlyWithoutStickers() {
     App.ToTake(App.Photo());
-    App.Picture("wide.png", 320, 160, (x, y) => new Color32((byte)x, 0, 0, 255));
+    App.Picture("wide.png", 320, 160, (x, y) => new byte[] { (byte)x, 0, 0, 255 });
     App.Do("click GalleryButton");
     App.Do("pick wide.png");
     App.Wait(1.5f);
@@ -108,7 +108,7 @@ public class StickersTests {
     App.Wait(1.5f);
     Assert.Equal("Take", App.Scene);
     Assert.True(App.Find<OpenCVForUnitySample.WebCamTextureToMatHelper>("CameraView").IsPlaying());
-    Assert.Equal(new Color32(0, 0, 255, 255), App.Pixel(App.Find<RawImage>("CameraView").texture, 115, 100));
+    Assert.Equal(new byte[] { 0, 0, 255, 255 }, App.Pixel(App.Find<RawImage>("CameraView").texture, 115, 100));
     App.Do("click TakeButton");
     App.Wait(1.5f);
     Assert.Equal("Stickers", App.Scene);

@@ -9,9 +9,9 @@ public class TakeTests {
   public void CameraViewShowsThePictureAndTheCoverHides() {
     App.ToTake(App.Photo());
     Texture view = App.Find<RawImage>("CameraView").texture;
-    Assert.Equal(new Color32(0, 255, 0, 255), App.Pixel(view, 5, 5));
-    Assert.Equal(new Color32(255, 0, 0, 255), App.Pixel(view, 5, 100));
-    Assert.Equal(new Color32(0, 0, 255, 255), App.Pixel(view, 115, 100));
+    Assert.Equal(new byte[] { 0, 255, 0, 255 }, App.Pixel(view, 5, 5));
+    Assert.Equal(new byte[] { 255, 0, 0, 255 }, App.Pixel(view, 5, 100));
+    Assert.Equal(new byte[] { 0, 0, 255, 255 }, App.Pixel(view, 115, 100));
     Assert.Null(App.Find("Opturer"));
     Assert.True(App.Find<Button>("GalleryButton").interactable);
   }
@@ -55,8 +55,8 @@ public class TakeTests {
     App.ToStickers();
     Assert.Equal("Stickers", App.Scene);
     Texture photo = App.Find<RawImage>("PhotoImage").texture;
-    Assert.Equal(new Color32(0, 255, 0, 255), App.Pixel(photo, 5, 5));
-    Assert.Equal(new Color32(0, 0, 255, 255), App.Pixel(photo, 115, 100));
+    Assert.Equal(new byte[] { 0, 255, 0, 255 }, App.Pixel(photo, 5, 5));
+    Assert.Equal(new byte[] { 0, 0, 255, 255 }, App.Pixel(photo, 115, 100));
   }
 
   [Fact]
@@ -68,7 +68,7 @@ public class TakeTests {
     App.Wait(1);
     Assert.Equal("Take", App.Scene);
 
-    App.Picture("wide.png", 320, 160, (x, y) => x < 160 ? new Color32(255, 255, 0, 255) : new Color32(0, 255, 255, 255));
+    App.Picture("wide.png", 320, 160, (x, y) => x < 160 ? new byte[] { 255, 255, 0, 255 } : new byte[] { 0, 255, 255, 255 });
     App.Do("click GalleryButton");
     App.Do("pick wide.png");
     App.Wait(1.5f);
@@ -76,7 +76,7 @@ public class TakeTests {
     Texture photo = App.Find<RawImage>("PhotoImage").texture;
     Assert.Equal(160, photo.width);
     Assert.Equal(80, photo.height);
-    Assert.Equal(new Color32(0, 255, 255, 255), App.Pixel(photo, 150, 40));
+    Assert.Equal(new byte[] { 0, 255, 255, 255 }, App.Pixel(photo, 150, 40));
   }
 
   [Fact]

@@ -1,9 +1,9 @@
-using System.IO;
-using UnityEngine;
-
 // Gallery picker stand-in: BrowseImage opens the picker and the host's "pick FILE" is the user's
 // choice. The file decoded into an RGBA32 texture goes to onImageLoad, upright; a missing or
 // undecodable file goes to onError. A pick with no picker open does nothing.
+using System.IO;
+using UnityEngine;
+
 namespace ImageAndVideoPicker {
 public static class AndroidPicker {
   private static bool _browsing;

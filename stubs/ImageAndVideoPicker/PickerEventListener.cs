@@ -1,7 +1,7 @@
+// Gallery picker stand-in: the picker's answers, as events.
 using System;
 using UnityEngine;
 
-// Gallery picker stand-in: the picker's answers, as events.
 namespace ImageAndVideoPicker {
 public static class PickerEventListener {
   public static event Action<string, Texture2D, ImageOrientation> onImageLoad;

@@ -1,7 +1,7 @@
 // OpenCV binding replacement: own managed code written from the app's calls.
 namespace OpenCVForUnity {
 public class Scalar {
-  public double[] val;
+  internal double[] val;
 
   public Scalar(double v0) : this(v0, 0, 0, 0) {
   }

@@ -1,11 +1,11 @@
+// Camera stand-in: instead of a device it films the picture file that the host names
+// (PictureFile). Init opens it as an RGBA Mat at the picture's own size; while playing, each frame
+// is a new frame of that picture. The scene wires the three events to the camera's handlers.
 using System.IO;
 using OpenCVForUnity;
 using UnityEngine;
 using UnityEngine.Events;
 
-// Camera stand-in: instead of a device it films the picture file that the host names
-// (PictureFile). Init opens it as an RGBA Mat at the picture's own size; while playing, each frame
-// is a new frame of that picture. The scene wires the three events to the camera's handlers.
 namespace OpenCVForUnitySample {
 public class WebCamTextureToMatHelper : MonoBehaviour {
   public enum ErrorCode {

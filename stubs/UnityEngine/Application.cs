@@ -1,6 +1,6 @@
+// Engine stand-in: the app's data folder is the host's setting Host.DataFolder.
 using System.IO;
 
-// Engine stand-in: the app's data folder is the host's setting Host.DataFolder.
 namespace UnityEngine {
 public static class Application {
   public static string persistentDataPath {

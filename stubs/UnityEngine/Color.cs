@@ -9,7 +9,7 @@ public struct Color {
   public Color(float r, float g, float b) : this(r, g, b, 1f) {
   }
 
-  public Color(float r, float g, float b, float a) {
+  internal Color(float r, float g, float b, float a) {
     this.r = r;
     this.g = g;
     this.b = b;

@@ -5,12 +5,5 @@ public struct Color32 {
   public byte g;
   public byte b;
   public byte a;
-
-  public Color32(byte r, byte g, byte b, byte a) {
-    this.r = r;
-    this.g = g;
-    this.b = b;
-    this.a = a;
-  }
 }
 }

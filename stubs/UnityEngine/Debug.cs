@@ -1,6 +1,6 @@
+// Engine stand-in: the log goes to standard output.
 using System;
 
-// Engine stand-in: the log goes to standard output.
 namespace UnityEngine {
 public static class Debug {
   public static void Log(object message) {

@@ -1,9 +1,9 @@
+// Engine stand-in: an object of a scene, with its components and its RectTransform.
 using System;
 using System.Collections.Generic;
 using System.Reflection;
 using UnityEngine.SceneManagement;
 
-// Engine stand-in: an object of a scene, with its components and its RectTransform.
 namespace UnityEngine {
 public sealed class GameObject : Object {
   internal readonly List<Component> components = new List<Component>();
@@ -30,11 +30,11 @@ public sealed class GameObject : Object {
     get { return this; }
   }
 
-  public bool activeSelf {
+  internal bool activeSelf {
     get { return _activeSelf; }
   }
 
-  public bool activeInHierarchy {
+  internal bool activeInHierarchy {
     get { return _activeSelf && (transform.parent == null || transform.parent.gameObject.activeInHierarchy); }
   }
 

@@ -1,13 +1,13 @@
+// Engine stand-in: the engine's own loop, and the small side that the host program drives
+// (scenes and prefabs to register, one frame at a time, the screen, the touches, the folders).
+// A frame: time advances by FrameTime; Start for new scripts; FixedUpdate (its step is the frame
+// step); Update; coroutines resume; scene loads complete.
 using System;
 using System.Collections;
 using System.Collections.Generic;
 using System.Reflection;
 using UnityEngine.SceneManagement;
 
-// Engine stand-in: the engine's own loop, and the small side that the host program drives
-// (scenes and prefabs to register, one frame at a time, the screen, the touches, the folders).
-// A frame: time advances by FrameTime; Start for new scripts; FixedUpdate (its step is the frame
-// step); Update; coroutines resume; scene loads complete.
 namespace UnityEngine {
 public static class Host {
   public const float FrameTime = 0.02f;

@@ -1,6 +1,6 @@
+// Engine stand-in: float maths.
 using System;
 
-// Engine stand-in: float maths.
 namespace UnityEngine {
 public static class Mathf {
   public const float PI = (float)Math.PI;

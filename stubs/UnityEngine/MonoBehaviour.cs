@@ -1,7 +1,7 @@
-using System.Collections;
-
 // Engine stand-in: a script. The engine calls its messages (Awake, OnEnable, Start, Update,
 // FixedUpdate, OnDisable) by reflection, whatever their visibility.
+using System.Collections;
+
 namespace UnityEngine {
 public class MonoBehaviour : Component {
   internal bool awoken;

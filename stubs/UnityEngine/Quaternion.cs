@@ -1,14 +1,14 @@
+// Engine stand-in: a rotation. Euler angles in degrees, applied about z, then x, then y.
 using System;
 
-// Engine stand-in: a rotation. Euler angles in degrees, applied about z, then x, then y.
 namespace UnityEngine {
 public struct Quaternion {
-  public float x;
-  public float y;
-  public float z;
-  public float w;
+  private float x;
+  private float y;
+  private float z;
+  private float w;
 
-  public Quaternion(float x, float y, float z, float w) {
+  private Quaternion(float x, float y, float z, float w) {
     this.x = x;
     this.y = y;
     this.z = z;

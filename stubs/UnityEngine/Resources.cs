@@ -1,9 +1,9 @@
+// Engine stand-in: the app's assets. Prefabs are the host's builders; a sprite is read from
+// Host.ResourcesFolder/PATH.png, and missing art is a blank (opaque white) 64x64 placeholder.
 using System;
 using System.Collections.Generic;
 using System.IO;
 
-// Engine stand-in: the app's assets. Prefabs are the host's builders; a sprite is read from
-// Host.ResourcesFolder/PATH.png, and missing art is a blank (opaque white) 64x64 placeholder.
 namespace UnityEngine {
 public static class Resources {
   internal static readonly Dictionary<string, Func<GameObject>> Prefabs = new Dictionary<string, Func<GameObject>>();

@@ -1,6 +1,6 @@
+// Engine stand-in: marks a private field that a scene sets.
 using System;
 
-// Engine stand-in: marks a private field that a scene sets.
 namespace UnityEngine {
 [AttributeUsage(AttributeTargets.Field)]
 public class SerializeField : Attribute {

@@ -1,10 +1,10 @@
+// Engine stand-in: a picture in memory. Pixels are kept bottom row first, as the engine does;
+// PNG and JPG files hold the picture top row first.
 using System;
 using System.IO;
 using StbImageSharp;
 using StbImageWriteSharp;
 
-// Engine stand-in: a picture in memory. Pixels are kept bottom row first, as the engine does;
-// PNG and JPG files hold the picture top row first.
 namespace UnityEngine {
 public class Texture2D : Texture {
   private byte[] _data;

@@ -3,8 +3,6 @@ namespace UnityEngine {
 public enum TouchPhase {
   Began,
   Moved,
-  Stationary,
-  Ended,
-  Canceled
+  Ended
 }
 }

@@ -1,7 +1,7 @@
+// Engine stand-in: place in the object tree. Rotation is kept but not applied to positions.
 using System.Collections.Generic;
 using UnityEngine.SceneManagement;
 
-// Engine stand-in: place in the object tree. Rotation is kept but not applied to positions.
 namespace UnityEngine {
 public class Transform : Component {
   internal readonly List<Transform> children = new List<Transform>();

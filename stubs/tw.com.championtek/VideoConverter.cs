@@ -1,10 +1,10 @@
+// Video plugin replacement: keeps each encoded frame in a work folder, then Debian's ffmpeg makes
+// the H.264 mp4 in the data folder. As the plugin does, the saved video's path is sent back on a
+// later frame to the method and object named in InitVars.
 using System.Diagnostics;
 using System.IO;
 using UnityEngine;
 
-// Video plugin replacement: keeps each encoded frame in a work folder, then Debian's ffmpeg makes
-// the H.264 mp4 in the data folder. As the plugin does, the saved video's path is sent back on a
-// later frame to the method and object named in InitVars.
 namespace tw.com.championtek {
 public class VideoConverter : MonoBehaviour {
   private string _objectName;

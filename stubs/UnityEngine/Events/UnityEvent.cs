@@ -1,6 +1,6 @@
+// Engine stand-in: an event that a scene or a script wires to listeners.
 using System.Collections.Generic;
 
-// Engine stand-in: an event that a scene or a script wires to listeners.
 namespace UnityEngine.Events {
 public class UnityEvent {
   private readonly List<UnityAction> _listeners = new List<UnityAction>();

@@ -1,6 +1,6 @@
+// Engine stand-in: an event with one argument.
 using System.Collections.Generic;
 
-// Engine stand-in: an event with one argument.
 namespace UnityEngine.Events {
 public class UnityEvent<T0> {
   private readonly List<UnityAction<T0>> _listeners = new List<UnityAction<T0>>();

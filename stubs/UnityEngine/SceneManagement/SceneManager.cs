@@ -1,8 +1,8 @@
+// Engine stand-in: loads the scenes that the host registered. A load completes at the end of the
+// frame; a single load first unloads every other scene.
 using System;
 using System.Collections.Generic;
 
-// Engine stand-in: loads the scenes that the host registered. A load completes at the end of the
-// frame; a single load first unloads every other scene.
 namespace UnityEngine.SceneManagement {
 public static class SceneManager {
   internal static readonly Dictionary<string, Action> Builders = new Dictionary<string, Action>();

@@ -1,6 +1,6 @@
+// Engine stand-in: what the engine keeps of one loaded (or loading) scene.
 using System.Collections.Generic;
 
-// Engine stand-in: what the engine keeps of one loaded (or loading) scene.
 namespace UnityEngine.SceneManagement {
 internal class SceneRecord {
   internal readonly string name;
