@@ -103,7 +103,7 @@ public class CMovie : IDisposable
         ClearGenerated();
         ActorList = null;
         ResultList = null;
-        for (var a = 0; a < TextureCount; a++)
+        for (var a = 0; a <= TextureCount; a++)
             Helper.removImageFromDisk(KTextureFilePrefix + a);
         Detector.Dispose();
         Extractor.Dispose();
@@ -191,7 +191,7 @@ public class CMovie : IDisposable
 
 
         // Lost tracking keeps the previous frame's points unchanged.
-        if (points == null)
+        if (!validSampledIndex)
             points = actor.CTextureList[frameIndexToCreate - 1].SampledRawPoints;    // Keep last raw points
         else
         {
@@ -321,6 +321,8 @@ public class CMovie : IDisposable
             return null;
         }
 
+        if (_H != null)
+            _H.Dispose();
         _H = null;
         try
         {

@@ -193,6 +193,9 @@ public class GartevioCamera : MonoBehaviour {
     // is the visible size in texture pixels.
     ScenesPassingValues.VisorSizeDelta = new Vector2(ScenesPassingValues.TextureCutRectOffset.top, ScenesPassingValues.TextureCutRectOffset.bottom);
     
+    if (texture != null) {
+      DestroyImmediate(texture);
+    }
     texture = new Texture2D(_cols, _rows, ScenesPassingValues.InitialTextureFormat, false);
     gameObject.GetComponent<RawImage>().texture = texture;
   }

@@ -40,6 +40,7 @@ public class GartevioVideoEncoder : MonoBehaviour {
       }
 
       _videoConverter.ConvertImageToVideo(bytesarr, i);
+      DestroyImmediate(_texture);
       resumeCallBack(i - 1, imageList.Count);
       // One image per frame keeps the UI responsive while encoding.
       yield return null;

@@ -156,8 +156,7 @@ public class Helper {
 
 	public static byte[] matToByte(Mat mat)
 	{
-		// The buffer size is cols × rows × bytes per pixel. BytesOf gives 3 for any type that is
-		// not four channels, so a single-channel Mat gets a buffer larger than its data.
+		// The buffer size is cols × rows × bytes per pixel.
 		var data = new byte[mat.cols() * mat.rows() * Helper.BytesOf(mat.type())];
 		mat.get(0, 0, data);
 		return data;
@@ -630,7 +629,7 @@ public class Helper {
         var radio = (float)regionRect.top / 2;
         Imgproc.circle(maskCircleMat, center, Mathf.CeilToInt(radio), new Scalar(255, 255, 255), -1);
 
-        Mat maskedBlurredMat = new Mat(regionRect.bottom, regionRect.top, srcMat.type());
+        Mat maskedBlurredMat = new Mat(regionRect.bottom, regionRect.top, srcMat.type(), new Scalar(0, 0, 0, 0));
         blurredMat.copyTo(maskedBlurredMat, maskCircleMat);
 
         blurredMat.Dispose();
@@ -692,7 +691,12 @@ public class Helper {
 			return 4;
 		}
 
-		// Every format other than RGBA32 counts as 3 bytes, Alpha8 included.
+		if (format == TextureFormat.Alpha8)
+		{
+			return 1;
+		}
+
+		// Every other format counts as 3 bytes.
 		return 3;
 
 	}
@@ -726,7 +730,7 @@ public class Helper {
 		var dimension = Mathf.Max (input.rows (), input.cols ());
 		Mat squaredMat = new Mat (dimension, dimension, input.type (), new Scalar(0));
 		RectOffset cutSizes = new RectOffset();
-		if (input.rows () > input.cols ()) {
+		if (input.rows () >= input.cols ()) {
 			cutSizes = new RectOffset ((squaredMat.cols () - input.cols ()) / 2, 0, input.cols (), input.rows ());
 		} 
 
@@ -742,8 +746,12 @@ public class Helper {
 		// After the turn the width and height swap. The cut uses the swapped offset and size, for
 		// example a 100×60 input comes out as 60×100.
 		var resultMatCutted = resultMat.submat (new Rect (cutSizes.right, cutSizes.left, cutSizes.bottom, cutSizes.top));
+		var rotatedMat = resultMatCutted.clone ();
+		resultMatCutted.Dispose ();
+		resultMat.Dispose ();
+		squaredMat.Dispose ();
 
-		return resultMatCutted.clone ();
+		return rotatedMat;
 
 	}
 
@@ -754,6 +762,7 @@ public class Helper {
 
 		// Positive angles turn counter-clockwise, and the output keeps the size of the source.
 		Imgproc.warpAffine (src, dst, rotationMatix, new Size (src.cols (), src.rows ()), Imgproc.INTER_CUBIC);
+		rotationMatix.Dispose ();
 	}
 
 

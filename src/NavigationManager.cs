@@ -93,9 +93,14 @@ public class NavigationManager : MonoBehaviour
             {
                 CurrentSceneHidenOnAwake = false;
                 // A Disolve push ends by loading the scene again in single mode, which unloads
-                // every other scene, including the scenes beneath it that the stack still names.
+                // every other scene; the stack then names only this scene, and the handle is
+                // the new load.
                 if (transitionType == TransitionType.Disolve)
+                {
                     SceneManager.LoadScene(name);
+                    _sceneStack.RemoveRange(1, _sceneStack.Count - 1);
+                    _currentScene = SceneManager.GetSceneByName(name);
+                }
                 // PushDidEnd goes to a root object named "SceneController" or a direct child of a
                 // root with that name; a scene without one gets no notice.
                 _instance.StartCoroutine(GetObjectIfLoaded(_currentScene, "SceneController", (GameObject SceneController) => {

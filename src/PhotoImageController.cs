@@ -63,7 +63,7 @@ public class PhotoImageController : MonoBehaviour,IPointerDownHandler , IDragHan
 
 		float relationHeight = ScenesPassingValues.OriginalTextureHeight / rectTransformPhoto.height;
 		float parentHeighttRelation = (rectTransformPhoto.height  - parentRectPhoto.height)/2.0f;
-		float phoneHeightRelation = (Position.y- _initialPositionY)/HeightDesplazamiento - parentRectPhoto.height/2.0f;
+		float phoneHeightRelation = (_initialPositionY - Position.y)/HeightDesplazamiento;
 		// Capped so bottom plus the cut height stored in bottom never runs past the texture
 		// height.
 		int bottom = Mathf.Min(Mathf.CeilToInt((parentHeighttRelation - phoneHeightRelation) * relationHeight),ScenesPassingValues.OriginalTextureHeight - ScenesPassingValues.TextureCutRectOffset.bottom);

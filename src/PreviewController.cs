@@ -71,6 +71,7 @@ public class PreviewController : MonoBehaviour {
 		OpenCVForUnity.Utils.fastMatToTexture2D (ScenesPassingValues.ResutlMatList [0], _texture);
 		// This drops the last frame, not the first one just shown; the list is shorter from here
 		// on.
+		ScenesPassingValues.ResutlMatList [ScenesPassingValues.ResutlMatList.Count - 1].Dispose ();
 		ScenesPassingValues.ResutlMatList.RemoveAt (ScenesPassingValues.ResutlMatList.Count - 1);
 
 		// The file name carries the current time to the second, so two saves within the same
@@ -156,6 +157,9 @@ public class PreviewController : MonoBehaviour {
 
 	public void GotoTakeButtonClick(){
 		if (this.gameObject.scene.name != NavigationManager.CurrentSceneName) {
+			return;
+		}
+		if (_saving) {
 			return;
 		}
 		_play = false;

@@ -857,6 +857,9 @@ public class StickersController : MonoBehaviour, ICustomNavigation
 
 			Texture2D tet = new Texture2D (imgMatRes.cols (), imgMatRes.rows (), newTexture.format, false, true);
 			Utils.matToTexture2D (imgMatRes, tet);
+			imgMatRef.Dispose ();
+			imgMatRes.Dispose ();
+			Object.DestroyImmediate (newTexture);
 
 			textureToAdd = tet;
 		}

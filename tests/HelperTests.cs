@@ -14,6 +14,11 @@ public class HelperTests {
     }
     byte[] cut = Helper.CropBytes(data, new RectOffset(1, 1, 2, 2), 4, 5, TextureFormat.RGB24);
     Assert.Equal(new byte[] { 21, 21, 21, 22, 22, 22, 31, 31, 31, 32, 32, 32 }, cut);
+    byte[] alpha = new byte[4 * 5];
+    for (int i = 0; i < alpha.Length; i++) {
+      alpha[i] = (byte)(i / 4 * 10 + i % 4);
+    }
+    Assert.Equal(new byte[] { 21, 22, 31, 32 }, Helper.CropBytes(alpha, new RectOffset(1, 1, 2, 2), 4, 5, TextureFormat.Alpha8));
   }
 
   [Theory]
@@ -80,6 +85,9 @@ public class HelperTests {
     Mat half = Helper.Rotate(image, ImageOrientation.Rotate180);
     Assert.Equal(new[] { 100, 60 }, new[] { half.cols(), half.rows() });
     Assert.Equal(255, half.get(54, 94)[0]);
+    Mat square = Helper.Rotate(image.submat(0, 60, 0, 60), ImageOrientation.Rotate90CCW);
+    Assert.Equal(new[] { 60, 60 }, new[] { square.cols(), square.rows() });
+    Assert.Equal(255, square.get(54, 4)[0]);
   }
 
   [Fact]

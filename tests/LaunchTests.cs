@@ -14,6 +14,11 @@ public class LaunchTests {
     App.Wait(1.2f);
     Assert.Equal(1f, App.Find<CanvasGroup>("SceneTransition").alpha);
     Assert.Null(App.Find("SceneController").GetComponent<SplashController>());
+    // The single-mode reload unloaded Splash: nothing beneath Welcome to pop to, nor a lock left.
+    NavigationManager.PopScene();
+    App.Do("click DebugButton");
+    App.Wait(0.5f);
+    Assert.Equal("Take", App.Scene);
   }
 
   [Fact]

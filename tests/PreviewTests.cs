@@ -42,6 +42,7 @@ public class PreviewTests {
     App.Do("click SaveButton");
     App.Wait(2f);
     Assert.EndsWith("%", App.Text("Title"));
+    App.Do("click GotoTakeButton");
     for (int frames = 0; frames < 500 && App.Text("Title") != "DONE!"; frames++) {
       Host.Frame();
     }

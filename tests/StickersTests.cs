@@ -52,6 +52,15 @@ public class StickersTests {
 
   [Fact]
   public void StickersDragPinchAndTrashAndThePhotoDragsOnlyWithoutStickers() {
+    // A 120x240 photo overflows the display by 480 of its 1440 units, 80 pixels; the crop starts
+    // 40 pixels down, and 10 more once the photo is dragged 60 units up.
+    App.ToTake(App.Picture("tall.png", 120, 240, (x, y) => new byte[] { 0, (byte)y, 0, 255 }));
+    App.Do("click TakeButton");
+    App.Wait(1.5f);
+    Assert.Equal(40, ScenesPassingValues.TextureCutRectOffset.right);
+    App.Do("drag PhotoImage 360 860");
+    Assert.Equal(50, ScenesPassingValues.TextureCutRectOffset.right);
+
     App.ToTake(App.Photo());
     App.Picture("wide.png", 320, 160, (x, y) => new byte[] { (byte)x, 0, 0, 255 });
     App.Do("click GalleryButton");
