@@ -231,14 +231,14 @@ public class CTexture {
 		float zoomWidth = stickerController.StickerSize.x * stickerController.StickerZoom.x/(stickerController.TargetImageSize.x);
 		float zoomHeight = stickerController.StickerSize.y * stickerController.StickerZoom.y/(stickerController.TargetImageSize.y);
 
-		float perspectiveHeighthCut = SampledRect.top * zoomWidth;
-		float perspectiveWidthCut = SampledRect.bottom * zoomHeight;
+		float perspectiveWidthCut = SampledRect.top * zoomWidth;
+		float perspectiveHeightCut = SampledRect.bottom * zoomHeight;
 
 		// Grows the rect about its center; e.g. width 100 and ratio 1.2 gives 120, with left moved
 		// back by 10.
-		float perspectiveLeft = SampledRect.left - (perspectiveHeighthCut - SampledRect.top)/2;
-		float perspectiveRight = SampledRect.right - (perspectiveWidthCut - SampledRect.bottom)/2;
-		PerspectiveStickerRectOffset = new RectOffset (Mathf.CeilToInt(perspectiveLeft), Mathf.CeilToInt(perspectiveRight), Mathf.CeilToInt(perspectiveHeighthCut), Mathf.CeilToInt(perspectiveWidthCut));
+		float perspectiveLeft = SampledRect.left - (perspectiveWidthCut - SampledRect.top)/2;
+		float perspectiveRight = SampledRect.right - (perspectiveHeightCut - SampledRect.bottom)/2;
+		PerspectiveStickerRectOffset = new RectOffset (Mathf.CeilToInt(perspectiveLeft), Mathf.CeilToInt(perspectiveRight), Mathf.CeilToInt(perspectiveWidthCut), Mathf.CeilToInt(perspectiveHeightCut));
 
 
 		// Each corner keeps its distance from the nearest rect edge, scaled by the zoom ratio.

@@ -668,32 +668,31 @@ public class StickersController : MonoBehaviour, ICustomNavigation
 
 		// The cut width is rounded to a multiple of 16 and the cut height to a multiple of 2, as
 		// done by Helper.RoundToLowestMultiple.
-		int bottom = Helper.RoundToLowestMultiple (Mathf.CeilToInt (widthGlobal), 16);
-		int right = Helper.RoundToLowestMultiple (Mathf.CeilToInt (heightGlobal), 2);
+		int cutWidth = Helper.RoundToLowestMultiple (Mathf.CeilToInt (widthGlobal), 16);
+		int cutHeight = Helper.RoundToLowestMultiple (Mathf.CeilToInt (heightGlobal), 2);
 
 		// RectOffset takes (left, right, top, bottom). Here left is the x offset, right the y
 		// offset, top the cut width and bottom the cut height. Readers of this value depend on
 		// that mapping.
-		ScenesPassingValues.TextureCutRectOffset = new RectOffset (Mathf.CeilToInt (xOffsetGlobal), Mathf.CeilToInt (yOffsetGlobal), bottom, right);
+		ScenesPassingValues.TextureCutRectOffset = new RectOffset (Mathf.CeilToInt (xOffsetGlobal), Mathf.CeilToInt (yOffsetGlobal), cutWidth, cutHeight);
 	}
 
     private Point[] GetCutCorners(RectTransform childRT, Vector2 childRelativePos, int textureWidth, int textureHeight, float wFactor, float hFactor)
     {
         float width = (childRT.rect.width * childRT.localScale.x);
         float height = (childRT.rect.height * childRT.localScale.y);
-        // Despite the variable names, the first two values are the x and y of the top-left corner
-        // and the last two are the width and height, all in texture pixels. The points run
-        // clockwise from the top-left.
-        int bottom = Mathf.FloorToInt(childRelativePos.x * wFactor);
-        int top = Mathf.FloorToInt(childRelativePos.y * hFactor);
-        int right = Mathf.FloorToInt(width * wFactor);
-        int left = Mathf.FloorToInt(height * hFactor);
+        // The x and y of the top-left corner and the cut width and height, all in texture pixels.
+        // The points run clockwise from the top-left.
+        int x = Mathf.FloorToInt(childRelativePos.x * wFactor);
+        int y = Mathf.FloorToInt(childRelativePos.y * hFactor);
+        int cutWidth = Mathf.FloorToInt(width * wFactor);
+        int cutHeight = Mathf.FloorToInt(height * hFactor);
 
         return new Point[]{
-            new Point(bottom, top),
-            new Point(bottom + right, top),
-            new Point(bottom + right, top + left),
-            new Point(bottom, top + left)
+            new Point(x, y),
+            new Point(x + cutWidth, y),
+            new Point(x + cutWidth, y + cutHeight),
+            new Point(x, y + cutHeight)
         };
     }
 		
