@@ -20,7 +20,7 @@ public class ActorPhtoto
         StickerC = stickerController;
         _stickerPoints = GetRotatePoints(stickerPoints);
         // The RectOffset fields are reused as a box: left and right hold x and y, top and bottom
-        // hold width and height, as GetDsteMath and MergeMatsWithBoundaries use them.
+        // hold width and height, as GetDstMat and MergeMatsWithBoundaries use them.
         _stickerRect = Helper.PointsToRect(_stickerPoints);
         if (StickerC.BlurFactor > 0)
         {
@@ -34,7 +34,7 @@ public class ActorPhtoto
                 _stickerRect.right + Mathf.CeilToInt((_stickerRect.bottom - extend) / 2f),
                 extend, extend);
         }
-        _dstMat = GetDsteMath(_stickerRect, _stickerPoints);
+        _dstMat = GetDstMat(_stickerRect, _stickerPoints);
     }
 
     public Mat GetMat(int index)
@@ -58,7 +58,7 @@ public class ActorPhtoto
         set;
     }
 
-    private Mat GetDsteMath(RectOffset enclosedRect, Point[] points)
+    private Mat GetDstMat(RectOffset enclosedRect, Point[] points)
     {
         // Four corners as 2-channel float points, shifted so that the bounding box's origin (left,
         // right) becomes 0,0.
@@ -86,14 +86,14 @@ public class ActorPhtoto
                                            new Vector2((float)squaredCorners[2].x, (float)squaredCorners[2].y) - center,
                                            new Vector2((float)squaredCorners[3].x, (float)squaredCorners[3].y) - center};
         Quaternion quaternion = Quaternion.Euler(0, 0, (float)-_angle);
-        Vector2[] difs = new Vector2[4]{(Vector2)(quaternion *(Vector3)diffs[0]),
+        Vector2[] rotatedDiffs = new Vector2[4]{(Vector2)(quaternion *(Vector3)diffs[0]),
                                         (Vector2)(quaternion *(Vector3)diffs[1]),
                                         (Vector2)(quaternion *(Vector3)diffs[2]),
                                         (Vector2)(quaternion *(Vector3)diffs[3])};
-        Vector2[] targetCorners = new Vector2[4]{   difs[0]+center,
-                                                   difs[1]+center,
-                                                   difs[2]+center,
-                                                   difs[3]+center};
+        Vector2[] targetCorners = new Vector2[4]{   rotatedDiffs[0]+center,
+                                                   rotatedDiffs[1]+center,
+                                                   rotatedDiffs[2]+center,
+                                                   rotatedDiffs[3]+center};
 
         Point[] mediatePoint = new Point[4]{   new Point(targetCorners[0].x, targetCorners[0].y),
                                            new Point(targetCorners[1].x, targetCorners[1].y),

@@ -219,16 +219,16 @@ public class CMovie : IDisposable
                 {
                     ActorList[j].CTextureList[l].PerspectiveStickerPoints = new[]{
 
-                                CalcullClarkPoint(ActorList[j].CTextureList[l - 1].PerspectiveStickerPoints[0],
+                                CatmullClarkPoint(ActorList[j].CTextureList[l - 1].PerspectiveStickerPoints[0],
                                                   ActorList[j].CTextureList[l].PerspectiveStickerPoints[0],
                                                   ActorList[j].CTextureList[l + 1].PerspectiveStickerPoints[0]),
-                                 CalcullClarkPoint(ActorList[j].CTextureList[l - 1].PerspectiveStickerPoints[1],
+                                 CatmullClarkPoint(ActorList[j].CTextureList[l - 1].PerspectiveStickerPoints[1],
                                                   ActorList[j].CTextureList[l].PerspectiveStickerPoints[1],
                                                   ActorList[j].CTextureList[l + 1].PerspectiveStickerPoints[1]),
-                                 CalcullClarkPoint(ActorList[j].CTextureList[l - 1].PerspectiveStickerPoints[2],
+                                 CatmullClarkPoint(ActorList[j].CTextureList[l - 1].PerspectiveStickerPoints[2],
                                                   ActorList[j].CTextureList[l].PerspectiveStickerPoints[2],
                                                   ActorList[j].CTextureList[l + 1].PerspectiveStickerPoints[2]),
-                                 CalcullClarkPoint(ActorList[j].CTextureList[l - 1].PerspectiveStickerPoints[3],
+                                 CatmullClarkPoint(ActorList[j].CTextureList[l - 1].PerspectiveStickerPoints[3],
                                                   ActorList[j].CTextureList[l].PerspectiveStickerPoints[3],
                                                   ActorList[j].CTextureList[l + 1].PerspectiveStickerPoints[3])};
                 }
@@ -241,7 +241,7 @@ public class CMovie : IDisposable
     /// <summary>
     /// Equals (prev + 4*point + next) / 6, e.g. 0, 6, 12 stays 6 and 0, 0, 6 becomes 1.
     /// </summary>
-    private Point CalcullClarkPoint(Point prevPoint, Point point, Point nextPoint)
+    private Point CatmullClarkPoint(Point prevPoint, Point point, Point nextPoint)
     {
         var a = new Point((prevPoint.x + point.x) / 2, (prevPoint.y + point.y) / 2);
         var b = new Point((point.x + nextPoint.x) / 2, (point.y + nextPoint.y) / 2);

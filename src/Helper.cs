@@ -194,15 +194,15 @@ public class Helper {
 		// RectOffset is reused as a rect here: left = x, right = y, top = width, bottom = height.
 		// Rows are taken from the bottom of the stored data, so with a height of 100, y = 10 and a
 		// height of 50, copying starts at source row 40.
-		int stepAcross = originalTextureHeigh - cutRectOffset.bottom - cutRectOffset.right;
+		int startRow = originalTextureHeigh - cutRectOffset.bottom - cutRectOffset.right;
 
 		int bytesOf = Helper.BytesOf (format);
 		byte[] result = new byte[cutRectOffset.top *  cutRectOffset.bottom * bytesOf];
-		int borderWidthBytes = cutRectOffset.top * bytesOf;
+		int rowBytes = cutRectOffset.top * bytesOf;
 		for (int i = 0; i < cutRectOffset.bottom; i++) {
-			int fromPixelIndex = (i+stepAcross) * originalTextureWidth + cutRectOffset.left;
+			int fromPixelIndex = (i+startRow) * originalTextureWidth + cutRectOffset.left;
 			int toPixelIndex = i * cutRectOffset.top;
-			Buffer.BlockCopy(byteData, fromPixelIndex * bytesOf , result, toPixelIndex * bytesOf, borderWidthBytes);
+			Buffer.BlockCopy(byteData, fromPixelIndex * bytesOf , result, toPixelIndex * bytesOf, rowBytes);
 		}
 		return result;
 	}

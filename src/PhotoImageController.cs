@@ -81,15 +81,15 @@ public class PhotoImageController : MonoBehaviour,IPointerDownHandler , IDragHan
 		Rect parentRect = parentRT.rect;
 		Rect parentScreenRect = RectTransformToScreenSpace(parentRT);
 
-		float gitWidth = ((RectTransform)transform).GetComponent <RectTransform>().rect.width;
-		Rect gitRectScreen =  RectTransformToScreenSpace(((RectTransform)transform).GetComponent <RectTransform>());
-		float gitWidthScreen = gitRectScreen.width;
-		float gitHeightScreen = gitRectScreen.height;
+		float photoWidth = ((RectTransform)transform).GetComponent <RectTransform>().rect.width;
+		Rect photoRectScreen =  RectTransformToScreenSpace(((RectTransform)transform).GetComponent <RectTransform>());
+		float photoWidthScreen = photoRectScreen.width;
+		float photoHeightScreen = photoRectScreen.height;
 
-		float left = gitWidth/2.0f;
-		float right = parentRect.width - gitWidth/2.0f;
-		float bottom = (parentRT.position.y - (parentScreenRect.height - gitHeightScreen)/2.0f)/HeightDesplazamiento;
-		float top =  (parentRT.position.y + (parentScreenRect.height - gitHeightScreen)/2.0f)/HeightDesplazamiento;
+		float left = photoWidth/2.0f;
+		float right = parentRect.width - photoWidth/2.0f;
+		float bottom = (parentRT.position.y - (parentScreenRect.height - photoHeightScreen)/2.0f)/HeightDesplazamiento;
+		float top =  (parentRT.position.y + (parentScreenRect.height - photoHeightScreen)/2.0f)/HeightDesplazamiento;
 
 		left *= WidthDesplazamiento;
 		right *= WidthDesplazamiento;

@@ -44,12 +44,12 @@ public class PreviewController : MonoBehaviour {
 		if (!NavigationManager.CurrentSceneHidenOnAwake) {
 			return;
 		}
-		Transform canvas_ = SceneTransition.transform.parent;
-		float WidthSceen = canvas_.GetComponent <RectTransform>().rect.width;
-		Vector2 OffsetMin = SceneTransition.transform.GetComponent<RectTransform> ().offsetMin;
-		Vector2 OffsetMAx = SceneTransition.transform.GetComponent<RectTransform> ().offsetMax;
-		SceneTransition.transform.GetComponent<RectTransform> ().offsetMin = new Vector2 (WidthSceen, OffsetMin.y);
-		SceneTransition.transform.GetComponent<RectTransform> ().offsetMax = new Vector2 (WidthSceen, OffsetMAx.y);
+		Transform canvas = SceneTransition.transform.parent;
+		float canvasWidth = canvas.GetComponent <RectTransform>().rect.width;
+		Vector2 offsetMin = SceneTransition.transform.GetComponent<RectTransform> ().offsetMin;
+		Vector2 offsetMax = SceneTransition.transform.GetComponent<RectTransform> ().offsetMax;
+		SceneTransition.transform.GetComponent<RectTransform> ().offsetMin = new Vector2 (canvasWidth, offsetMin.y);
+		SceneTransition.transform.GetComponent<RectTransform> ().offsetMax = new Vector2 (canvasWidth, offsetMax.y);
 	}
 
 	IEnumerator Start () {

@@ -854,13 +854,13 @@ public class StickersController : MonoBehaviour, ICustomNavigation
 
 			Mat imgMatRes = Helper.Rotate (imgMatRef, imgOrientation);
 
-			Texture2D tet = new Texture2D (imgMatRes.cols (), imgMatRes.rows (), newTexture.format, false, true);
-			Utils.matToTexture2D (imgMatRes, tet);
+			Texture2D rotatedTexture = new Texture2D (imgMatRes.cols (), imgMatRes.rows (), newTexture.format, false, true);
+			Utils.matToTexture2D (imgMatRes, rotatedTexture);
 			imgMatRef.Dispose ();
 			imgMatRes.Dispose ();
 			Object.DestroyImmediate (newTexture);
 
-			textureToAdd = tet;
+			textureToAdd = rotatedTexture;
 		}
 
 		// The width and height after rotation are stored, because every later crop and texture
