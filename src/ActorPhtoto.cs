@@ -86,20 +86,19 @@ public class ActorPhtoto
                                            new Vector2((float)squaredCorners[2].x, (float)squaredCorners[2].y) - center,
                                            new Vector2((float)squaredCorners[3].x, (float)squaredCorners[3].y) - center};
         Quaternion quaternion = Quaternion.Euler(0, 0, (float)-_angle);
-        Vector2[] rotatedDiffs = new Vector2[4]{(Vector2)(quaternion *(Vector3)diffs[0]),
-                                        (Vector2)(quaternion *(Vector3)diffs[1]),
-                                        (Vector2)(quaternion *(Vector3)diffs[2]),
-                                        (Vector2)(quaternion *(Vector3)diffs[3])};
+        Vector2[] rotatedDiffs = new Vector2[4]{quaternion *(Vector3)diffs[0],
+                                        quaternion *(Vector3)diffs[1],
+                                        quaternion *(Vector3)diffs[2],
+                                        quaternion *(Vector3)diffs[3]};
         Vector2[] targetCorners = new Vector2[4]{   rotatedDiffs[0]+center,
                                                    rotatedDiffs[1]+center,
                                                    rotatedDiffs[2]+center,
                                                    rotatedDiffs[3]+center};
 
-        Point[] mediatePoint = new Point[4]{   new Point(targetCorners[0].x, targetCorners[0].y),
+        return new Point[4]{   new Point(targetCorners[0].x, targetCorners[0].y),
                                            new Point(targetCorners[1].x, targetCorners[1].y),
                                            new Point(targetCorners[2].x, targetCorners[2].y),
                                            new Point(targetCorners[3].x, targetCorners[3].y)};
-        return mediatePoint;
     }
 
     public void ClearStickerMat()

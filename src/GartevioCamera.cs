@@ -95,10 +95,10 @@ public class GartevioCamera : MonoBehaviour {
 
     // This sizes the orthographic camera so the texture fits the screen. For a 640x480 texture on
     // a 1080x1920 screen the scales are 1.69 and 4, so the size is 640*1920/1080*0.5, about 569.
-    float _viewportHorizontalScale = (float)UnityEngine.Screen.width / (float)(ScenesPassingValues.OriginalTextureWidth);
-    float _viewportVerticalScale = (float)UnityEngine.Screen.height / (float)(ScenesPassingValues.OriginalTextureHeight);
+    float _viewportHorizontalScale = (float)UnityEngine.Screen.width / ScenesPassingValues.OriginalTextureWidth;
+    float _viewportVerticalScale = (float)UnityEngine.Screen.height / ScenesPassingValues.OriginalTextureHeight;
     if (_viewportHorizontalScale < _viewportVerticalScale) {
-      UnityEngine.Camera.main.orthographicSize = (float)(ScenesPassingValues.OriginalTextureWidth) * (float)UnityEngine.Screen.height / (float)UnityEngine.Screen.width * 0.5f;
+      UnityEngine.Camera.main.orthographicSize = (float)ScenesPassingValues.OriginalTextureWidth * UnityEngine.Screen.height / UnityEngine.Screen.width * 0.5f;
     } else {
       UnityEngine.Camera.main.orthographicSize = (float)(ScenesPassingValues.OriginalTextureHeight / 2);
     }
@@ -248,9 +248,7 @@ public class GartevioCamera : MonoBehaviour {
 
     // RectOffset takes (left, right, top, bottom). Here they carry the horizontal inset, the
     // vertical inset, the cut width and the cut height.
-    RectOffset _cutRect = new RectOffset(_rightOffset, _topOffset, _textureWidth, _textureHeight);
-
-    return _cutRect;
+    return new RectOffset(_rightOffset, _topOffset, _textureWidth, _textureHeight);
   }
 
   public void EnableButtons(bool enable) {

@@ -64,10 +64,9 @@ public class Helper {
     {
         try
         {
-            var length = bytes.Length;
             using (var fs = new FileStream(filePath, FileMode.Create, FileAccess.Write))
             { 
-                fs.Write(bytes, 0, length);
+                fs.Write(bytes, 0, bytes.Length);
             } 
         }
         catch (FileNotFoundException e)
@@ -223,7 +222,7 @@ public class Helper {
         double newHeight = referenceDimension;
         double ratio = (double)originalSize.width / originalSize.height;
         if (ratio > 1) {
-            newHeight = (double)newWidth / ratio;
+            newHeight = newWidth / ratio;
         } else {
             newWidth = newHeight * ratio;
         }
@@ -253,7 +252,7 @@ public class Helper {
         double newHeight = referenceDimension;
         double ratio = (double)originalSize.width / originalSize.height;
         if (ratio > 1) {
-            newHeight = (double)newWidth / ratio;
+            newHeight = newWidth / ratio;
         } else {
             newWidth = newHeight * ratio;
         }

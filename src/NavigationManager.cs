@@ -369,11 +369,9 @@ public class NavigationManager : MonoBehaviour
     /// </summary>
     static IEnumerator FadeIn(CanvasGroup canvasGroup, Action<bool> callBack)
     {
-        float time = KFadeTime;
-
         while (canvasGroup.alpha < 1)
         {
-            canvasGroup.alpha += Time.deltaTime / time;
+            canvasGroup.alpha += Time.deltaTime / KFadeTime;
             yield return null;
         }
 
@@ -386,11 +384,9 @@ public class NavigationManager : MonoBehaviour
 
     static IEnumerator FadeOut(CanvasGroup canvasGroup, Action<bool> callBack)
     {
-        float time = KFadeTime;
-
         while (canvasGroup.alpha > 0)
         {
-            canvasGroup.alpha -= Time.deltaTime / time;
+            canvasGroup.alpha -= Time.deltaTime / KFadeTime;
             yield return null;
         }
 

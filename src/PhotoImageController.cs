@@ -81,9 +81,8 @@ public class PhotoImageController : MonoBehaviour,IPointerDownHandler , IDragHan
 		Rect parentRect = parentRT.rect;
 		Rect parentScreenRect = RectTransformToScreenSpace(parentRT);
 
-		float photoWidth = ((RectTransform)transform).GetComponent <RectTransform>().rect.width;
-		Rect photoRectScreen =  RectTransformToScreenSpace(((RectTransform)transform).GetComponent <RectTransform>());
-		float photoWidthScreen = photoRectScreen.width;
+		float photoWidth = transform.GetComponent <RectTransform>().rect.width;
+		Rect photoRectScreen =  RectTransformToScreenSpace(transform.GetComponent <RectTransform>());
 		float photoHeightScreen = photoRectScreen.height;
 
 		float left = photoWidth/2.0f;

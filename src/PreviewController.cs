@@ -233,8 +233,7 @@ public class PreviewController : MonoBehaviour {
 		for (int i = 0; i < CMovie.TextureCount; i++) {
 			Helper.removImageFromDisk ("TrickPics_texture_" + i);
 		}
-		int numFrames = CPhoto.NumFrames;
-		for (int i = 0; i < numFrames; i++) {
+		for (int i = 0; i < CPhoto.NumFrames; i++) {
 			Helper.removImageFromDisk ("TrickPics_texture_" + i);
 		}
 

@@ -389,7 +389,7 @@ public class StickersController : MonoBehaviour, ICustomNavigation
 		// Each stage raises _currentStep once and shows progress for that step. The finish
 		// callback starts the next stage, so the stages run in a fixed order.
 		StartCoroutine (cPhoto.InitializeResultList(Helper.TextureFormatToCvType(ScenesPassingValues.InitialTextureFormat), (currentFrame, totalFrame) => {
-			SetProcessingScreen (_currentStep, 100f * (float)currentFrame / (float)totalFrame);
+			SetProcessingScreen (_currentStep, 100f * currentFrame / totalFrame);
 		}, 
 		finish => {
 			SetProcessingScreen (_currentStep, 100);
@@ -434,7 +434,7 @@ public class StickersController : MonoBehaviour, ICustomNavigation
 
 		_cMovie = new CMovie (ScenesPassingValues.FPS);
 		StartCoroutine (_cMovie.Add(ScenesPassingValues.InitialTextureFormat, ScenesPassingValues.ImgeByteList, ScenesPassingValues.TextureCutRectOffset, ScenesPassingValues.OriginalTextureWidth, ScenesPassingValues.OriginalTextureHeight, (currentFrame, totalFrame) => {
-			SetProcessingScreen (_currentStep, 100 * ((float)currentFrame / (float)totalFrame));
+			SetProcessingScreen (_currentStep, 100 * ((float)currentFrame / totalFrame));
 		}, 
 		finish => {
 
@@ -492,7 +492,7 @@ public class StickersController : MonoBehaviour, ICustomNavigation
 	public void InitializeResultList(CMovie cMovie) {
 		_currentStep++;
 		StartCoroutine (cMovie.InitializeResultList((currentFrame, totalFrame) => {
-			SetProcessingScreen (_currentStep, 100f * (float)currentFrame / (float)totalFrame);
+			SetProcessingScreen (_currentStep, 100f * currentFrame / totalFrame);
 		}, 
 		finish => {
 			SetProcessingScreen (_currentStep, 100);
