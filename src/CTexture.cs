@@ -69,7 +69,7 @@ public class Homography {
 	/////METODOS
 	private void GenerateData(){
 
-		_textureMat  = Helper.getCuttedMatFromDisk ("TrickPics_texture_" + _textureIndex,
+		_textureMat  = Helper.getCuttedMatFromDisk (CMovie.KTextureFilePrefix + _textureIndex,
 			_sampledRect,
 			_textureWidth,
 			_textureHeight,

@@ -180,7 +180,7 @@ public class Helper {
 	public static void SaveTexture(byte[] byteData, int withIndex, RectOffset cutRectOffset, int originalTextureWidth, int originalTextureHeigh, TextureFormat format)
 	{
 		byte[] bytes = CropBytes (byteData, cutRectOffset, originalTextureWidth, originalTextureHeigh, format);
-		saveBytesToDisk ("TrickPics_texture_" + withIndex, bytes);
+		saveBytesToDisk (CMovie.KTextureFilePrefix + withIndex, bytes);
 	}
 
 	public static byte[] CropBytes(

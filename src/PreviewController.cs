@@ -231,10 +231,10 @@ public class PreviewController : MonoBehaviour {
 			ScenesPassingValues.ImgeByteList = null;
 		}
 		for (int i = 0; i < CMovie.TextureCount; i++) {
-			Helper.removImageFromDisk ("TrickPics_texture_" + i);
+			Helper.removImageFromDisk (CMovie.KTextureFilePrefix + i);
 		}
 		for (int i = 0; i < CPhoto.NumFrames; i++) {
-			Helper.removImageFromDisk ("TrickPics_texture_" + i);
+			Helper.removImageFromDisk (CPhoto.KTextureFilePrefix + i);
 		}
 
 		// Each Mat holds native memory that Clear alone would not free.
