@@ -276,9 +276,9 @@ public class CMovie : IDisposable
         yield return null;
     }
 
-    public StickerController GetStickerBy(string resourceTextFolder)
+    public StickerController GetStickerBy(string resourceTextureFolder)
     {
-        return StickerList.FirstOrDefault(sc => sc.ResourceTextureFolder == resourceTextFolder);
+        return StickerList.FirstOrDefault(sc => sc.ResourceTextureFolder == resourceTextureFolder);
     }
 
     private Point[] GeneratePoints(DescriptorMatcher matcher, Homography trainHomography, Homography queryHomography)

@@ -158,9 +158,9 @@ public class CPhoto : System.IDisposable
     /// Returns null when no sticker matches; ActorPhtoto then throws on StickerC.BlurFactor.
     /// Stickers must be added to StickerList before AddActor is called.
     /// </summary>
-    public StickerController GetStickerBy(string resourceTextFolder)
+    public StickerController GetStickerBy(string resourceTextureFolder)
     {
-        return _stickerList.FirstOrDefault(sc => sc.ResourceTextureFolder == resourceTextFolder);
+        return _stickerList.FirstOrDefault(sc => sc.ResourceTextureFolder == resourceTextureFolder);
     }
 
 }

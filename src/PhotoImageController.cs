@@ -46,8 +46,8 @@ public class PhotoImageController : MonoBehaviour,IPointerDownHandler , IDragHan
 
 		// Screen pixels per reference-resolution unit; dividing screen positions by it moves them
 		// into canvas units.
-		float WidthDesplazamiento = Screen.width / _canvasScaler.referenceResolution.x;
-		float HeightDesplazamiento = Screen.height / _canvasScaler.referenceResolution.y;
+		float widthScaleFactor = Screen.width / _canvasScaler.referenceResolution.x;
+		float heightScaleFactor = Screen.height / _canvasScaler.referenceResolution.y;
 
 		RectTransform rectTransform =  transform.GetComponent <RectTransform>();
 		Rect rectTransformPhoto =  rectTransform.rect;
@@ -57,13 +57,13 @@ public class PhotoImageController : MonoBehaviour,IPointerDownHandler , IDragHan
 		// wide gives 2.
 		float relationWidth = ScenesPassingValues.OriginalTextureWidth / rectTransformPhoto.width;
 		float parentWidthRelation = (rectTransformPhoto.width  - parentRectPhoto.width)/2.0f;
-		float phoneWidthRelation = Position.x/WidthDesplazamiento - parentRectPhoto.width/2.0f;
+		float phoneWidthRelation = Position.x/widthScaleFactor - parentRectPhoto.width/2.0f;
 		// Capped so left plus the cut width stored in top never runs past the texture width.
 		int left = Mathf.Min(Mathf.CeilToInt((parentWidthRelation - phoneWidthRelation) * relationWidth),ScenesPassingValues.OriginalTextureWidth - ScenesPassingValues.TextureCutRectOffset.top);
 
 		float relationHeight = ScenesPassingValues.OriginalTextureHeight / rectTransformPhoto.height;
 		float parentHeighttRelation = (rectTransformPhoto.height  - parentRectPhoto.height)/2.0f;
-		float phoneHeightRelation = (_initialPositionY - Position.y)/HeightDesplazamiento;
+		float phoneHeightRelation = (_initialPositionY - Position.y)/heightScaleFactor;
 		// Capped so bottom plus the cut height stored in bottom never runs past the texture
 		// height.
 		int bottom = Mathf.Min(Mathf.CeilToInt((parentHeighttRelation - phoneHeightRelation) * relationHeight),ScenesPassingValues.OriginalTextureHeight - ScenesPassingValues.TextureCutRectOffset.bottom);
@@ -76,8 +76,8 @@ public class PhotoImageController : MonoBehaviour,IPointerDownHandler , IDragHan
 
 	private Vector3 GetPositionWithParentBounds (Vector3 originalPosition, RectTransform parentRT) {
 
-		float WidthDesplazamiento = Screen.width / _canvasScaler.referenceResolution.x;
-		float HeightDesplazamiento = Screen.height / _canvasScaler.referenceResolution.y;
+		float widthScaleFactor = Screen.width / _canvasScaler.referenceResolution.x;
+		float heightScaleFactor = Screen.height / _canvasScaler.referenceResolution.y;
 		Rect parentRect = parentRT.rect;
 		Rect parentScreenRect = RectTransformToScreenSpace(parentRT);
 
@@ -87,13 +87,13 @@ public class PhotoImageController : MonoBehaviour,IPointerDownHandler , IDragHan
 
 		float left = photoWidth/2.0f;
 		float right = parentRect.width - photoWidth/2.0f;
-		float bottom = (parentRT.position.y - (parentScreenRect.height - photoHeightScreen)/2.0f)/HeightDesplazamiento;
-		float top =  (parentRT.position.y + (parentScreenRect.height - photoHeightScreen)/2.0f)/HeightDesplazamiento;
+		float bottom = (parentRT.position.y - (parentScreenRect.height - photoHeightScreen)/2.0f)/heightScaleFactor;
+		float top =  (parentRT.position.y + (parentScreenRect.height - photoHeightScreen)/2.0f)/heightScaleFactor;
 
-		left *= WidthDesplazamiento;
-		right *= WidthDesplazamiento;
-		bottom *=  HeightDesplazamiento;
-		top *=  HeightDesplazamiento;
+		left *= widthScaleFactor;
+		right *= widthScaleFactor;
+		bottom *=  heightScaleFactor;
+		top *=  heightScaleFactor;
 
 		originalPosition.x = Mathf.Min(originalPosition.x,left);
 		originalPosition.x = Mathf.Max(originalPosition.x,right);

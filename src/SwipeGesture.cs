@@ -23,7 +23,7 @@ public class SwipeGesture : MonoBehaviour {
         float _distance = Mathf.Sqrt(Mathf.Pow(_direction.x, 2) + Mathf.Pow(_direction.y, 2));
         float _angle = Mathf.Atan(_direction.y / _direction.x) * 180 / Mathf.PI;
         float _deltaTime = Time.time - _startTime;
-        float _deltaMovementTime = _distance / _deltaTime;
+        float _speed = _distance / _deltaTime;
 
         // Screen y grows upward, so a start above the end means the finger moved down.
         if (_startPosition.y > _endPosition.y) {
@@ -33,7 +33,7 @@ public class SwipeGesture : MonoBehaviour {
 
           // Fires only for a swipe longer than 300 pixels with an average speed above 1000 pixels
           // per second.
-          if (_distance > 300f && _angle < 10f && _deltaMovementTime > 1000) {
+          if (_distance > 300f && _angle < 10f && _speed > 1000) {
             if (SwipeFinished != null) {
               SwipeFinished(this);
             }
